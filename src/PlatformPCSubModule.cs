@@ -29,13 +29,13 @@ namespace TaleWorlds.MountAndBlade.Platform.PC
                 ModuleInfo moduleInfo = ModuleHelper.GetModuleInfo("Multiplayer");
                 // If the Multiplayer module isn't found, the version string comes from
                 // ApplicationVersion.Empty and the service still starts.
-                ApplicationVersion empty = ApplicationVersion.Empty;
+                ApplicationVersion version = ApplicationVersion.Empty;
                 if (moduleInfo != null)
                 {
-                    empty = moduleInfo.Version;
+                    version = moduleInfo.Version;
                 }
 
-                string versionStr = empty.ToString();
+                string versionStr = version.ToString();
                 LobbyClient gameClient = NetworkMain.GameClient;
                 uint gameServerAddress = global::TaleWorlds.Library.Common.ParseIpAddress(gameClient.LastBattleServerAddressForClient);
                 ushort lastBattleServerPortForClient = gameClient.LastBattleServerPortForClient;

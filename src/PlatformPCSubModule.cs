@@ -67,8 +67,7 @@ namespace TaleWorlds.MountAndBlade.Platform.PC
 
         private static void AddRemoveMessageHandlers(GameNetwork.NetworkMessageHandlerRegisterer.RegisterMode mode)
         {
-            GameNetwork.NetworkMessageHandlerRegisterer networkMessageHandlerRegisterer = new GameNetwork.NetworkMessageHandlerRegisterer(mode);
-            networkMessageHandlerRegisterer.Register<AntiCheatServer>(HandleServerMessageAntiCheatServer);
+            new GameNetwork.NetworkMessageHandlerRegisterer(mode).Register<AntiCheatServer>(HandleServerMessageAntiCheatServer);
         }
 
         void IBattlEyeClientCallbackManager.PrintMessage(string message)
